@@ -9,5 +9,7 @@ public class PlaySound : MonoBehaviour {
 	}
 
 	public void PlaySoundNow(){
+		if (Singleton<Toolbox>.Instance.statePersister.SoundEnabled)
+			AudioSource.PlayClipAtPoint(sound, transform.position);
 	}
 }
