@@ -17,11 +17,11 @@ public static class Scenes
     static readonly Dictionary<string, string> Panels = new Dictionary<string, string>
     {
         ["GameplayPanel"] = "currentScoreText totalCoinsText",
-        ["EndScreenPanel"] = "endgameScoreText bestScoreText endgameTotalCoinsText newBestImage upgradeButton watchVideoButton watchVideoButtonText noAdsButton",
-        ["RevivePanel"] = "_reviveVideoButton _reviveCoinsButton _reviveCoinsBtnText _reviveScoreText _reviveHighScoreText _reviveCoinsText _reviveImage _motivationText",
-        ["LootBoxPanel"] = "_lootBoxChestImage _lootBoxContinueBtn _lootBoxOpenBtn _lootBoxSkipBtn _lootBoxMotivationText _lootBoxMotivationTextValue _lootBoxClaimBtn _lootBoxCoinsBar _coinText",
-        ["ShopPanel"] = "charName selectButton selectedSprite buyCoinsButton buyCoinsButtonController buyVideoButtonController buyCoinsButtonText allCoinsNumber allCoinsTransorm buyMoneyButton buyMoneyButtonText buyVideoButton buyVideoButtonText",
-        ["UpgradePanel"] = "_restorePurchasesItem _removeAdsButton _removeAdsDoneImage _unlockAllButton _unlockAllDoneImage _unlockAllRemoveAdsButton _unlockAllRemoveAdsDoneImage _removeAdsPrice _unlockAllPrice _unlockAllRemoveAdsPrice noAdsButtonController unlockButtonController unlockNoAdsButtonController restoreButtonController",
+        ["EndScreenPanel"] = "endgameScoreText bestScoreText endgameTotalCoinsText newBestImage upgradeButton watchVideoButton watchVideoButton/watchVideoButtonText noAdsButton",
+        ["RevivePanel"] = "_reviveVideoButton _reviveCoinsButton _reviveCoinsButton/_reviveCoinsBtnText _reviveScoreText _reviveHighScoreText _reviveCoinsText _reviveImage _motivationText",
+        ["LootBoxPanel"] = "_lootBoxChestImage _lootBoxContinueBtn _lootBoxOpenBtn _lootBoxSkipBtn _lootBoxMotivationText _lootBoxMotivationText/_lootBoxMotivationTextValue _lootBoxClaimBtn _lootBoxCoinsBar _lootBoxCoinsBar/_coinText",
+        ["ShopPanel"] = "charName selectButton selectedSprite buyCoinsButton buyCoinsButton/buyCoinsButtonText buyCoinsButtonController buyVideoButtonController allCoinsTransorm allCoinsTransorm/allCoinsNumber buyMoneyButton buyMoneyButton/buyMoneyButtonText buyVideoButton buyVideoButton/buyVideoButtonText",
+        ["UpgradePanel"] = "_restorePurchasesItem _removeAdsButton _removeAdsButton/_removeAdsPrice _removeAdsDoneImage _unlockAllButton _unlockAllButton/_unlockAllPrice _unlockAllDoneImage _unlockAllRemoveAdsButton _unlockAllRemoveAdsButton/_unlockAllRemoveAdsPrice _unlockAllRemoveAdsDoneImage noAdsButtonController unlockButtonController unlockNoAdsButtonController restoreButtonController",
         ["SettingsPanel"] = "soundImage musicImage tapticImage",
     };
 
@@ -196,9 +196,10 @@ public static class Scenes
         Fill(ui.scrollControllerNew, null);
 
         foreach (var panel in Panels)
-            foreach (var field in panel.Value.Split(' '))
-                Fill(ui, panels[panel.Key], field);
+            foreach (var field in panel.Value.Split(' ').Select(f => f.Split('/')))
+                Fill(ui, field.Length == 1 ? panels[panel.Key] : Transform(ui, field[0]), field.Last());
         Fill(ui, canvas.transform);
+        Transform(ui, "_motivationText").GetComponent<Text>().text = "So close to your best!";
     }
 
     static GameObject Obj(string name, Transform parent, params Type[] types)
@@ -222,6 +223,12 @@ public static class Scenes
 
     static FieldInfo[] Fields(Type type) => type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
         .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(HideInInspector))).ToArray();
+
+    static Transform Transform(object target, string field)
+    {
+        var value = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+        return (value as GameObject)?.transform ?? ((Component)value).transform;
+    }
 
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);

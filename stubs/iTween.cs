@@ -1,7 +1,8 @@
 // Stand-in for the iTween plug-in. Not iTween's code: each tween is a component on its target
 // that moves, turns or fades it over "time" (linearly, whatever the ease type) on the engine's
 // frame loop, then sends "oncomplete" to "oncompletetarget" (default: the target) with
-// "oncompleteparams". A new tween of the same kind on a target replaces the running one.
+// "oncompleteparams". A new tween of the same kind on a target replaces the running one. A tween
+// started with a name (the camera's jolt, the spotlights' show and hide) is printed as it starts.
 using System;
 using System.Collections;
 using System.Linq;
@@ -30,6 +31,7 @@ public class iTween : MonoBehaviour
         var t = target.transform;
         var from = Vector3.zero;
         var amount = (Vector3)args["amount"];
+        Print(target, args, "moves by " + amount);
         Launch(target, "move", args, () => from = t.position, k => t.position = from + amount * k);
     }
 
@@ -38,6 +40,7 @@ public class iTween : MonoBehaviour
         var t = target.transform;
         var from = Vector3.zero;
         var to = (Vector3)args["position"];
+        Print(target, args, "moves to " + to);
         Launch(target, "move", args, () => from = t.position, k => t.position = Vector3.Lerp(from, to, k));
     }
 
@@ -45,6 +48,7 @@ public class iTween : MonoBehaviour
     {
         var t = target.transform;
         float from = 0, turn = 0;
+        Print(target, args, "turns to " + Number(args, "z", 0));
         Launch(target, "rotate", args, () =>
         {
             from = t.localEulerAngles.z;
@@ -66,6 +70,7 @@ public class iTween : MonoBehaviour
         var renderers = target.GetComponentsInChildren<SpriteRenderer>();
         var from = new float[renderers.Length];
         var to = Number(args, "alpha", 0);
+        Print(target, args, "fades to " + to);
         Launch(target, "fade", args, () => { for (var i = 0; i < renderers.Length; i++) from[i] = renderers[i].color.a; },
             k =>
             {
@@ -81,6 +86,11 @@ public class iTween : MonoBehaviour
     {
         foreach (var tween in target.GetComponents<iTween>().Where(t => t._tweenName == name))
             tween.gameObject.RemoveComponentNow(tween);
+    }
+
+    static void Print(GameObject target, Hashtable args, string what)
+    {
+        if (args["name"] != null) Console.WriteLine($"[tween] {target.name} {what}");
     }
 
     static float Number(Hashtable args, string key, float fallback) => args.ContainsKey(key) ? Convert.ToSingle(args[key]) : fallback;

@@ -11,7 +11,9 @@ namespace UnityEngine.UI
 
     public class Text : Graphic
     {
-        public string text = "";
+        string _text = "";
+        /// <summary>null is kept as an empty text.</summary>
+        public string text { get => _text; set => _text = value ?? ""; }
     }
 
     public class Image : Graphic
