@@ -199,6 +199,8 @@ public static class Scenes
             foreach (var field in panel.Value.Split(' ').Select(f => f.Split('/')))
                 Fill(ui, field.Length == 1 ? panels[panel.Key] : Transform(ui, field[0]), field.Last());
         Fill(ui, canvas.transform);
+        foreach (var done in new[] { "_removeAdsDoneImage", "_unlockAllDoneImage", "_unlockAllRemoveAdsDoneImage", "newBestImage" })
+            Transform(ui, done).gameObject.SetActive(false);
         Transform(ui, "_motivationText").GetComponent<Text>().text = "So close to your best!";
     }
 

@@ -61,6 +61,17 @@ public abstract class GameTest
         Launch();
     }
 
+    /// <summary>A field of the scene that the screen shows but the code keeps private.</summary>
+    protected static T Field<T>(object target, string name) => (T)target.GetType()
+        .GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
+
+    /// <summary>Drags the shop carousel until the named character is in the middle.</summary>
+    protected static void ShopTo(string character)
+    {
+        for (var i = 0; i < 8 && Ui.charName.text != character; i++) Do("drag -100");
+        Assert.Equal(character, Ui.charName.text);
+    }
+
     /// <summary>The live enemies on the field.</summary>
     protected static EnemyController[] Enemies() => GameObject.FindGameObjectsWithTag("Enemy")
         .Select(e => e.GetComponent<EnemyController>()).Where(e => !e.IsDead).ToArray();
