@@ -94,7 +94,7 @@ public abstract class GameTest
     protected static string Die()
     {
         var output = "";
-        for (var i = 0; i < 60 && Sp.gameState != Constants.GameState.GameDead; i++) output += Do("wait 1");
+        for (var i = 0; i < 600 && Sp.gameState != Constants.GameState.GameDead; i++) output += Do("wait 0.1");
         Assert.Equal(Constants.GameState.GameDead, Sp.gameState);
         return output;
     }
