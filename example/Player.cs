@@ -108,6 +108,8 @@ public static class Player
         foreach (var panel in shown.Where(p => p != null).Select(p => canvas.Find(p)).Where(p => p.gameObject.activeInHierarchy))
             foreach (var t in panel.GetComponentsInChildren<Text>().Where(t => t.enabled && t.gameObject.activeInHierarchy))
                 text += $"  {t.name}: {t.text.Replace("\n", " ")}\n";
+        var tutorial = UnityEngine.Object.FindObjectOfType<TutorialShadowController>().transform;
+        for (var i = 0; i < tutorial.childCount; i++) text += $"  tutorial: {tutorial.GetChild(i).name}\n";
         foreach (var enemy in GameObject.FindGameObjectsWithTag("Enemy").Select(e => e.GetComponent<EnemyController>()).Where(e => !e.IsDead))
             text += $"  enemy {enemy.EnemyDir} at {enemy.transform.position}{(enemy.coin != null ? " with a coin" : "")}\n";
         return text;

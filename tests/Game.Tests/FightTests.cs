@@ -14,6 +14,7 @@ public class FightTests : GameTest
         {
             Do("wait 2");
             Assert.Equal(lane, Lane(Enemies().Single()));
+            Assert.Contains("tutorial: " + char.ToUpper(lane[0]) + lane.Substring(1) + "Hand", Do("show"));
             Assert.Equal(Constants.GameState.GameStartScreen, Sp.gameState);
             Assert.Contains("[sound] punchSound", Do("swipe " + lane));
             Assert.False(Ui.termsAndPrivacy.activeSelf);

@@ -57,7 +57,10 @@ public class PlayerDataTests : GameTest
     public void TheShopOpensOnTheAffordableOfferAndBuysItWithCoins()
     {
         LaunchPastTutorial(coins: 120);
-        Assert.True(Field<GameObject>(Ui, "_textNotifier").activeSelf);
+        var notifier = Field<GameObject>(Ui, "_textNotifier");
+        Assert.True(notifier.activeSelf);
+        var colors = Enumerable.Range(0, 8).Select(_ => { Do("wait 0.05"); return notifier.GetComponent<Image>().color.ToString(); }).ToList();
+        Assert.Contains(colors, c => c != Color.white.ToString());
         Do("press ShopButtonPressed");
         var screen = Do("show");
         Assert.Contains("charName: Tiger\n", screen);
@@ -72,6 +75,9 @@ public class PlayerDataTests : GameTest
         Assert.Null(Field<RectTransform[]>(Ui.scrollControllerNew, "_objects")[1].GetComponent<Image>().material);
         Assert.Contains("allCoinsNumber: 20\n", Do("show"));
         Assert.Equal(-1, Sp.FirstCharOfferIndex);
+        Do("press BackButtonPressed", "wait 0.3");
+        Assert.False(notifier.activeSelf);
+        Assert.Equal(Color.white.ToString(), notifier.GetComponent<Image>().color.ToString());
     }
 
     [Fact]

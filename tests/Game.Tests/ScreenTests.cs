@@ -254,6 +254,7 @@ public class ScreenTests : GameTest
         Assert.Equal(1.1f, GameObject.FindObjectOfType<ResizerForCamera>().transform.localScale.x, 3);
         Assert.Equal(new Vector3(0, 4, 0).ToString(), GameObject.FindObjectOfType<PositionIncamera>().transform.position.ToString());
         Assert.Equal(5, GameObject.FindObjectOfType<SpriteText>().GetComponent<Renderer>().sortingOrder);
+        Assert.Contains("[sound] crowdCheer", Do("press PlaySoundNow"));
 
         var zones = Game.zoneManager;
         var seen = new System.Collections.Generic.HashSet<string>();
