@@ -133,7 +133,7 @@ namespace UnityEngine
                 else
                 {
                     Disable(c);
-                    if (c is MonoBehaviour mb) StopCoroutines(mb, null);
+                    if (c is MonoBehaviour mb) StopCoroutines(mb);
                 }
             }
             foreach (var child in go.transform.children.ToList())
@@ -153,14 +153,14 @@ namespace UnityEngine
             go.transform.parent?.children.Remove(go.transform);
         }
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (!owner.gameObject.activeInHierarchy)
             {
                 Debug.Log("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine(owner, routine, name);
+            var co = new Coroutine(owner, routine);
             Coroutines.Add(co);
             Step(co);
             return co;
@@ -187,15 +187,12 @@ namespace UnityEngine
             co.finished = true;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, string name)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (var co in Coroutines.Where(c => c.owner == owner && (name == null || c.methodName == name)))
-                co.finished = true;
+            foreach (var co in Coroutines.Where(c => c.owner == owner)) co.finished = true;
         }
 
         internal static void Invoke(MonoBehaviour owner, string method, float delay) => Invokes.Add((owner, method, Time.time + delay));
-
-        internal static void CancelInvokes(MonoBehaviour owner) => Invokes.RemoveAll(i => i.owner == owner);
 
         internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
         {

@@ -21,16 +21,12 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name;
 
-        public static void Destroy(Object obj, float t = 0f)
-        {
-            var go = obj as GameObject ?? (obj as Component)?.gameObject;
-            if (go != null) EngineLoop.ScheduleDestroy(go, t);
-        }
+        /// <summary>The game destroys whole objects only; that takes effect at the end of the frame.</summary>
+        public static void Destroy(GameObject obj, float t = 0f) => EngineLoop.ScheduleDestroy(obj, t);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -207,15 +203,13 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal readonly string methodName;
         internal float resumeAt;
         internal Func<bool> until;
         internal bool finished;
         internal int lastStep;
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            this.methodName = methodName;
             stack.Push(routine);
         }
     }
@@ -236,27 +230,19 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine, null);
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = EngineLoop.FindMethod(GetType(), methodName, 0);
-            return EngineLoop.StartCoroutine(this, (IEnumerator)m.Invoke(this, null), methodName);
-        }
+        public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
 
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null) routine.finished = true;
         }
 
-        /// <summary>Stops only coroutines that were started by this name.</summary>
-        public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, methodName);
+        /// <summary>Stops only coroutines that were started by name, and none are here.</summary>
+        public void StopCoroutine(string methodName) { }
 
-        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null);
+        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this);
 
         public void Invoke(string methodName, float time) => EngineLoop.Invoke(this, methodName, time);
-
-        public void CancelInvoke() => EngineLoop.CancelInvokes(this);
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

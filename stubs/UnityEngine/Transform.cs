@@ -28,8 +28,6 @@ namespace UnityEngine
             set => localRotation = Quaternion.Euler(value.x, value.y, value.z);
         }
 
-        public Vector3 eulerAngles { get => localEulerAngles; set => localEulerAngles = value; }
-
         public Transform parent { get => _parent; set => SetParent(value); }
 
         public Transform root => _parent == null ? this : _parent.root;
