@@ -28,25 +28,19 @@ public abstract class GameTest
     protected static Constants.UIState UiState => (Constants.UIState)Ui.uiAnimator.GetInteger("UIState");
 
     /// <summary>Runs the commands as a player types them; returns what the game printed and showed.</summary>
-    protected static string Do(params string[] commands)
+    protected static string Do(params string[] commands) => Capture(() =>
     {
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
-        try
-        {
-            foreach (var c in commands) Player.Do(c);
-        }
-        finally { Console.SetOut(console); }
-        return output.ToString();
-    }
+        foreach (var c in commands) Player.Do(c);
+    });
 
-    protected static string Launch()
+    protected static string Launch() => Capture(Player.Launch);
+
+    static string Capture(Action action)
     {
         var output = new StringWriter();
         var console = Console.Out;
         Console.SetOut(output);
-        try { Player.Launch(); }
+        try { action(); }
         finally { Console.SetOut(console); }
         return output.ToString();
     }
