@@ -12,6 +12,8 @@ public class PlayerDataTests : GameTest
         LaunchPastTutorial();
         Do("press SettingsButtonClicked");
         Assert.True(Ui.settButtonController.panel.activeSelf);
+        Do("press SettingsButtonClicked");
+        Assert.False(Ui.settButtonController.panel.activeSelf);
         var output = Do("press SoundButtonPressed", "press MusicButtonPressed", "press TapticButtonPressed");
         Assert.Contains("[music] musicGroup stopped", output);
         Assert.DoesNotContain("buttonSound", output);
@@ -202,5 +204,12 @@ public class PlayerDataTests : GameTest
         Assert.True(Sp.RemoveAllAdsBought && Sp.UnlockAllHeroesBought);
         Do("press PlayButtonPressed");
         Assert.DoesNotContain("[ads] banner", Die() + Do("wait 2"));
+
+        PlayerPrefs.DeleteAll();
+        LaunchPastTutorial();
+        Do("press UpgradeButtonPressed", "press BuyUnlockAllRemoveAdsButtonPressed");
+        Assert.True(Sp.UnlockAllHeroesRemoveAdsBought && Sp.RemoveAllAdsBought && Sp.UnlockAllHeroesBought);
+        Assert.All(new[] { "_removeAdsDoneImage", "_unlockAllDoneImage", "_unlockAllRemoveAdsDoneImage" },
+            done => Assert.True(Field<GameObject>(Ui, done).activeSelf));
     }
 }

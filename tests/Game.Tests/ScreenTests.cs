@@ -89,6 +89,12 @@ public class ScreenTests : GameTest
             Assert.Equal(Constants.UIState.ReviveScreenToEndScreenTransition, UiState);
             Assert.Equal(Constants.GameState.GameDead, Sp.gameState);
         }
+
+        // Offline and short of coins, no revive is offered.
+        LaunchPastTutorial();
+        Do("offline");
+        DieAfterRevivalTime();
+        Assert.NotEqual(Constants.UIState.ReviveScreenState, UiState);
     }
 
     [Fact]
