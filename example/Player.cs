@@ -8,6 +8,8 @@ using UnityEngine.UI;
 
 public static class Player
 {
+    public const string Commands = "commands: swipe left|right|up|down, press METHOD, drag DX, key escape, wait SECONDS, offline, online, show, quit";
+
     /// <summary>Loads the splash scene as a fresh launch and runs frames until the main scene has started.</summary>
     public static void Launch()
     {
@@ -34,7 +36,7 @@ public static class Player
             case "online": Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; break;
             case "show": Console.Write(Show()); break;
             case "quit": return false;
-            default: Console.WriteLine("commands: swipe left|right|up|down, press METHOD, drag DX, key escape, wait SECONDS, offline, online, show, quit"); break;
+            default: Console.WriteLine(Commands); break;
         }
         return true;
     }

@@ -2,6 +2,6 @@
 using System;
 
 Player.Launch();
-Console.WriteLine("Game started. Commands: swipe left|right|up|down, press METHOD, drag DX, key escape, wait SECONDS, offline, online, show, quit");
+Console.WriteLine("Game started. " + Player.Commands);
 string line;
 while ((line = Console.ReadLine()) != null && Player.Do(line)) { }

@@ -226,14 +226,16 @@ public static class Scenes
     static FieldInfo[] Fields(Type type) => type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
         .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(HideInInspector))).ToArray();
 
+    static FieldInfo Field(object target, string field) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+
     static Transform Transform(object target, string field)
     {
-        var value = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+        var value = Field(target, field).GetValue(target);
         return (value as GameObject)?.transform ?? ((Component)value).transform;
     }
 
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+    static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
 
     /// <summary>
     /// Fills each empty reference field (or only the one named) with a new object of the field's

@@ -210,7 +210,7 @@ namespace UnityEngine
         }
 
         /// <summary>Runs reflected code and rethrows a script's own exception as it was thrown.</summary>
-        static T Run<T>(Func<T> action)
+        internal static T Run<T>(Func<T> action)
         {
             try { return action(); }
             catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }

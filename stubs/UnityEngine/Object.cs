@@ -130,7 +130,7 @@ namespace UnityEngine
             foreach (var c in components.ToArray())
             {
                 var m = EngineLoop.FindMethod(c.GetType(), methodName, value == null ? 0 : 1);
-                if (m != null) m.Invoke(c, value == null ? null : new[] { value });
+                if (m != null) EngineLoop.Run(() => m.Invoke(c, value == null ? null : new[] { value }));
             }
         }
 
