@@ -402,9 +402,9 @@ public class UIManager : MonoBehaviour {
             StopCoroutine(_reviveCircleCoroutine);
         }
 
-        // The ring starts one second after the screen opens. Its handle is stored only once it
-        // really starts.
-        StartCoroutine(DelayedStart(1f, () => {
+        // The ring starts one second after the screen opens. The delayed start's handle is kept
+        // until then, so a revive or skip in that first second keeps the ring from starting.
+        _reviveCircleCoroutine = StartCoroutine(DelayedStart(1f, () => {
             _reviveCircleCoroutine = StartCoroutine(ReviveCircleProgress());
         }));
     }

@@ -185,11 +185,13 @@ public class FightTests : GameTest
         var coins = Sp.TotalCoins;
         Die();
         Assert.Equal(Constants.UIState.ReviveScreenState, UiState);
-        Do("wait 1.5", "press ReviveCoinsPressed", "wait 2");
+        // Pressed at once, before the ring starts: the ring must not start later and end the run.
+        Do("press ReviveCoinsPressed", "wait 2");
         Assert.Equal(Constants.GameState.GameRunning, Sp.gameState);
         Assert.Equal(coins - 50, Sp.TotalCoins);
         Assert.Equal(score, Game.currentScore);
         Fight(6);
+        Assert.Equal(Constants.GameState.GameRunning, Sp.gameState);
         Assert.Equal(Constants.UIState.ReviveScreenToGameplayTransition, UiState);
         Assert.True(Game.currentScore > score);
     }

@@ -84,8 +84,9 @@ public class ScreenTests : GameTest
         {
             LaunchPastTutorial();
             DieAfterRevivalTime();
-            var output = Do("wait 1.5") + Do(end) + Do("wait 1");
+            var output = Do(end) + Do("wait 7");
             Assert.DoesNotContain("[store]", output);
+            Assert.Single(output.Split('\n'), line => line.Contains("game_over"));
             Assert.Equal(Constants.UIState.ReviveScreenToEndScreenTransition, UiState);
             Assert.Equal(Constants.GameState.GameDead, Sp.gameState);
         }
