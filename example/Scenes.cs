@@ -248,12 +248,13 @@ public static class Scenes
         foreach (var f in Fields(target.GetType()).Where(f => (only == null || f.Name == only) && f.GetValue(target) == null))
         {
             var type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+            GameObject Made() => ui ? Ui(f.Name, parent) : Obj(f.Name, parent);
             object value;
-            if (type == typeof(GameObject)) value = ui ? Ui(f.Name, parent) : Obj(f.Name, parent);
-            else if (typeof(Transform).IsAssignableFrom(type)) value = (ui ? Ui(f.Name, parent) : Obj(f.Name, parent)).transform;
+            if (type == typeof(GameObject)) value = Made();
+            else if (typeof(Transform).IsAssignableFrom(type)) value = Made().transform;
             else if (typeof(Component).IsAssignableFrom(type))
             {
-                var made = (ui ? Ui(f.Name, parent) : Obj(f.Name, parent)).AddComponent(type);
+                var made = Made().AddComponent(type);
                 if (type.Assembly == typeof(UIManager).Assembly) Fill(made, made.transform);
                 value = made;
             }

@@ -197,7 +197,7 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        public static void LoadScene(string sceneName) => EngineLoop.Loads.Add(new AsyncOperation(sceneName));
+        public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName);
 
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {

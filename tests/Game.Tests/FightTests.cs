@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -50,11 +49,15 @@ public class FightTests : GameTest
         Assert.Contains("[tween] Main Camera moves by", output);
     }
 
-    /// <summary>Waits, frame by frame, until the field matches.</summary>
-    static void WaitFor(System.Func<bool> condition)
+    static readonly string[] Lanes = { "left", "right", "up", "down" };
+
+    /// <summary>Waits, frame by frame, until a lane matches; returns the first that does.</summary>
+    static string WaitForLane(System.Func<string, bool> matches)
     {
-        for (var i = 0; i < 3000 && !condition(); i++) Do("wait 0.02");
-        Assert.True(condition());
+        for (var i = 0; i < 3000 && !Lanes.Any(matches); i++) Do("wait 0.02");
+        var lane = Lanes.FirstOrDefault(matches);
+        Assert.NotNull(lane);
+        return lane;
     }
 
     static EnemyController At(string lane, int distance) => Enemies().FirstOrDefault(e =>
@@ -65,25 +68,21 @@ public class FightTests : GameTest
     {
         LaunchPastTutorial();
         Do("press PlayButtonPressed");
-        string[] lanes = { "left", "right", "up", "down" };
 
-        WaitFor(() => lanes.Any(l => At(l, 1) != null && At(l, 2) != null));
-        var lane = lanes.First(l => At(l, 1) != null && At(l, 2) != null);
+        var lane = WaitForLane(l => At(l, 1) != null && At(l, 2) != null);
         EnemyController border = At(lane, 1), behind = At(lane, 2);
         Do("swipe " + lane);
         Assert.True(border.IsDead);
         Assert.False(behind.IsDead);
         Assert.Equal(1, Game.currentScore);
 
-        WaitFor(() => lanes.Any(l => At(l, 1) == null && At(l, 2) != null && !Enemies().Any(e => Lane(e) == l && e.transform.position.magnitude < 1.99f)));
-        lane = lanes.First(l => At(l, 1) == null && At(l, 2) != null && !Enemies().Any(e => Lane(e) == l && e.transform.position.magnitude < 1.99f));
+        lane = WaitForLane(l => At(l, 1) == null && At(l, 2) != null && !Enemies().Any(e => Lane(e) == l && e.transform.position.magnitude < 1.99f));
         behind = At(lane, 2);
         Do("swipe " + lane);
         Assert.True(behind.IsDead);
         Assert.Equal(2, Game.currentScore);
 
-        WaitFor(() => lanes.Any(l => !Enemies().Any(e => Lane(e) == l && e.transform.position.magnitude < 2.99f)));
-        lane = lanes.First(l => !Enemies().Any(e => Lane(e) == l && e.transform.position.magnitude < 2.99f));
+        lane = WaitForLane(l => !Enemies().Any(e => Lane(e) == l && e.transform.position.magnitude < 2.99f));
         var output = Do("swipe " + lane);
         Assert.Contains("[sound] emptyPunchSound", output);
         Assert.DoesNotContain("[sound] punchSound", output);
@@ -108,15 +107,14 @@ public class FightTests : GameTest
         Sp.MinimumGameTurnInterval = 0.8f;
         Sp.PhaseOneTime = 2;
         Sp.GameTurnDecrementPhaseTwo = 0.05f;
-        var interval = typeof(GameManager).GetField("_currentGameTurnInterval", BindingFlags.Instance | BindingFlags.NonPublic);
         Do("press PlayButtonPressed");
         Fight(3);
-        var early = (float)interval.GetValue(Game);
+        var early = Field<float>(Game, "_currentGameTurnInterval");
         Assert.InRange(early, 0.8f, 0.99f);
         Fight(20);
         Assert.Equal(Constants.GameState.GameRunning, Sp.gameState);
-        Assert.InRange((float)interval.GetValue(Game), 0.8f, early);
-        Assert.NotEqual(0.8f, (float)interval.GetValue(Game));
+        Assert.InRange(Field<float>(Game, "_currentGameTurnInterval"), 0.8f, early);
+        Assert.NotEqual(0.8f, Field<float>(Game, "_currentGameTurnInterval"));
     }
 
     [Fact]
