@@ -97,6 +97,8 @@ public class GameManager : MonoBehaviour {
         _gameTurnDecrement = _sp.GameTurnDecrementPhaseOne;
         _gameTurnAccelerationDecrement = _sp.GameTurnAccelerationDecrement;
         _timeToNextStep = _currentGameTurnInterval;
+
+        Camera.main.gameObject.GetComponent<Animator>().enabled = false;
         
         RemoveAllEnemies();
         
@@ -572,13 +574,15 @@ public class GameManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Setting the timer to infinity stops Update from stepping during the one-second pause;
-    /// MakeStep then sets the timer back to the normal interval.
+    /// Setting the timer to infinity stops Update from stepping during the one-second pause; the
+    /// timer is set to zero before MakeStep, so a step that returns early is finished on the next
+    /// frame, and a full step sets the timer back to the normal interval.
     /// </summary>
     IEnumerator AfterStrikePause() {
         _timeToNextStep = Mathf.Infinity;
         yield return new WaitForSeconds(1f);
         Camera.main.gameObject.GetComponent<Animator>().enabled = false;
+        _timeToNextStep = 0;
         MakeStep();
     }
 

@@ -85,11 +85,11 @@ public class ScrollControllerNew : MonoBehaviour
         // reference gives 2, halving the raw delta.
         _dragFactor = Screen.width / (GetComponent<RectTransform>().root.GetComponent<CanvasScaler>().referenceResolution.x);
 
+        _currentShopCharIndex = _sp.CurrentCharIndex;
+
         // This must run after the list and borders exist; UpdateMoveToObject returns early while
         // the list is still null, which is why the OnEnable call before Start does nothing.
         UpdateMoveToObject();
-
-        _currentShopCharIndex = _sp.CurrentCharIndex;
     }
 
     void Update()

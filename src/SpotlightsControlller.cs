@@ -87,6 +87,7 @@ public class SpotlightsControlller: MonoBehaviour
 
         for (int i = 0; i < lights.Length; i++)
         {
+            iTween.StopByName(lights[i], kRotateActionName);
             lights[i].transform.localRotation = _defRotations[i];
             OnRotateLight(lights[i]);
             iTween.FadeTo(lights[i], iTween.Hash("alpha", 1f, "time", timeForShowRotate, "name", kRotateActionName));

@@ -767,8 +767,9 @@ public class UIManager : MonoBehaviour {
     }
 
     public void SwitchToEndGameScreen(float pause) {
-        // This looks up the method by name after the pause, through Unity's Invoke.
-        Invoke("SwitchToEndGameScreen", pause);
+        // Invoke calls only methods without parameters, so the switch is started after the pause
+        // through DelayedStart.
+        StartCoroutine(DelayedStart(pause, () => SwitchToEndGameScreen()));
     }
 
     public void SwitchToEndGameScreen(ComeFrom from = ComeFrom.Default, bool isRewarded = false) {

@@ -2,11 +2,18 @@ using UnityEngine;
 
 public static class Vibration {
 	/// <summary>
-	/// These statics are built on first use of the class through Android Java calls.
+	/// On an Android device these statics are built on first use of the class through Android Java
+	/// calls; anywhere else, the editor included, they stay null.
 	/// </summary>
+#if UNITY_ANDROID && !UNITY_EDITOR
 	public static AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 	public static AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 	public static AndroidJavaObject vibrator = currentActivity.Call<AndroidJavaObject>("getSystemService", "vibrator");
+#else
+	public static AndroidJavaClass unityPlayer;
+	public static AndroidJavaObject currentActivity;
+	public static AndroidJavaObject vibrator;
+#endif
 
 	public static void Vibrate() {
 		if (IsAndroid ())
@@ -43,9 +50,9 @@ public static class Vibration {
 	}
 
 	/// <summary>
-	/// This tells whether the device has a vibrator, not whether the platform is Android.
+	/// This tells whether the device is an Android one with a vibrator.
 	/// </summary>
 	private static bool IsAndroid() {
-		return vibrator.Call<bool>("hasVibrator");
+		return vibrator != null && vibrator.Call<bool>("hasVibrator");
 	}
 }

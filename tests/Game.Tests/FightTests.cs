@@ -152,6 +152,9 @@ public class FightTests : GameTest
     public void AFullBarMakesTheNextSwipeASuperStrikeThatKillsEveryEnemyForOneCoinEach()
     {
         LaunchPastTutorial();
+        // A strike some steps long: an enemy that comes in meanwhile steps next to the fighter
+        // right after the pause.
+        Game.playerController.superStrikeTime = 1.5f;
         Do("press PlayButtonPressed");
         while (!Sp.readyForSuperStrike) Fight(0.1f);
         Assert.Equal(1f, Ui.barController.fill.fillAmount);
@@ -167,10 +170,15 @@ public class FightTests : GameTest
         Assert.Equal(score + enemies.Length, Game.currentScore);
         Assert.Equal(coins + enemies.Count(e => e.coin != null), Sp.TotalCoins);
 
-        Do("wait 1");
+        Do("wait 1.5");
         Assert.Equal(Constants.GameState.GameRunning, Sp.gameState);
         Assert.Equal(0f, Ui.barController.fill.fillAmount);
         Assert.Equal(score + enemies.Length, Game.currentScore);
+
+        // After the pause the steps go on.
+        Fight(6);
+        Assert.Equal(Constants.GameState.GameRunning, Sp.gameState);
+        Assert.True(Game.currentScore > score + enemies.Length + 2);
     }
 
     [Fact]

@@ -48,6 +48,12 @@ public class ScreenTests : GameTest
         Do("press SkipLootBox", "wait 1");
         Assert.False(Ui.watchVideoButton.activeSelf || Ui.noAdsButton.activeSelf);
         Assert.True(Ui.upgradeButton.activeSelf);
+
+        // The switch after a pause opens the same end screen.
+        Do("press BackButtonPressed");
+        Ui.SwitchToEndGameScreen(0.5f);
+        Do("wait 1");
+        Assert.Equal(Constants.UIState.EndScreenState, UiState);
     }
 
     [Fact]
