@@ -160,7 +160,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>No Android device: calls that act are printed; a bool answer is false and an object answer is a new object.</summary>
+    /// <summary>No Android device: calls that act are printed; a query answers false.</summary>
     public class AndroidJavaObject
     {
         readonly string _name;
@@ -169,12 +169,7 @@ namespace UnityEngine
         public void Call(string method, params object[] args) => Console.WriteLine($"[android] {_name}.{method}");
 
         /// <summary>A query: not printed.</summary>
-        public T Call<T>(string method, params object[] args)
-        {
-            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(method) : default;
-        }
-
-        public T GetStatic<T>(string field) => typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(field) : default;
+        public T Call<T>(string method, params object[] args) => default;
     }
 
     public class AndroidJavaClass : AndroidJavaObject
