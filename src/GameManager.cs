@@ -587,17 +587,16 @@ public class GameManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Advances every lane by one layer, walking from the deepest movable layer (index 2) back to
-    /// layer 0 so that an enemy moving up never lands on one that has not moved yet. When an enemy
-    /// enters BorderLine the method returns at once: no other lane moves, no new enemy is placed
-    /// and _timeToNextStep is not reset, so Update calls MakeStep again on the next frame because
-    /// the timer is already at or below zero.
+    /// Advances every lane by one layer, walking from the deepest movable layer (BeforeBorderLine)
+    /// back to layer 0 so that an enemy moving up never lands on one that has not moved yet. When
+    /// an enemy enters BorderLine the method returns at once: no other lane moves, no new enemy is
+    /// placed and _timeToNextStep is not reset, so Update calls MakeStep again on the next frame
+    /// because the timer is already at or below zero.
     /// </summary>
     void MakeStep() {
         if (_sp.gameState != Constants.GameState.GameRunning && _sp.gameState != Constants.GameState.GamePerformingSuperStrike)
             return;
-        // The start index 2 assumes NumLayers is 4, with BorderLine as the layer after index 2.
-        for ( var i = 2; i >= 0 ; --i ){
+        for ( var i = (int)Constants.GameLayers.BeforeBorderLine; i >= 0 ; --i ){
             for ( var j = 0; j < (int)Constants.Directions.NumDirections; j++ ){
                 if ( _arrayOfDirections[j][i] != null ){
                     var ec = _arrayOfDirections[j][i];

@@ -146,12 +146,12 @@ public class SpotlightsControlller: MonoBehaviour
     private void PrepareAlphas()
     {
         _alphas = new float[lights.Length];
-        _alphas[0] = Mathf.Asin(_katets[0] / _r[0]) * 57.29578f;
-        _alphas[3] = -Mathf.Asin(_katets[0] / _r[0]) * 57.29578f;
+        _alphas[0] = Mathf.Asin(_katets[0] / _r[0]) * Mathf.Rad2Deg;
+        _alphas[3] = -Mathf.Asin(_katets[0] / _r[0]) * Mathf.Rad2Deg;
 
-        _alphas[1] = Mathf.Asin(_katets[1] / _r[1]) * 57.29578f;
+        _alphas[1] = Mathf.Asin(_katets[1] / _r[1]) * Mathf.Rad2Deg;
 
-        _alphas[2] = -Mathf.Asin(_katets[2] / _r[2]) * 57.29578f;
+        _alphas[2] = -Mathf.Asin(_katets[2] / _r[2]) * Mathf.Rad2Deg;
 
     }
 
@@ -181,8 +181,8 @@ public class SpotlightsControlller: MonoBehaviour
         GameObject _light = lightCircles[_index];
         // Vertical distance to the target's height divided by the cosine of the tilt gives the
         // beam length; its sine times that length gives the horizontal reach.
-        float _hip = Vector3.Distance(rotatingLight.transform.position, new Vector2(rotatingLight.transform.position.x, posToLightOn.position.y)) / Mathf.Cos(Mathf.Abs(rotatingLight.transform.localEulerAngles.z * 0.0174532924f));
-        float _deltaX = Mathf.Sin(Mathf.Abs(rotatingLight.transform.localEulerAngles.z * 0.0174532924f)) * _hip;
+        float _hip = Vector3.Distance(rotatingLight.transform.position, new Vector2(rotatingLight.transform.position.x, posToLightOn.position.y)) / Mathf.Cos(Mathf.Abs(rotatingLight.transform.localEulerAngles.z * Mathf.Deg2Rad));
+        float _deltaX = Mathf.Sin(Mathf.Abs(rotatingLight.transform.localEulerAngles.z * Mathf.Deg2Rad)) * _hip;
 
         if (_index == 0 || _index == 1)
         {
