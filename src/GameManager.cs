@@ -609,18 +609,14 @@ public class GameManager : MonoBehaviour {
                             // Swapping rather than assigning keeps each lane list at NumLayers
                             // entries and moves the null from the target slot back into the
                             // vacated one.
-                            var templist = _arrayOfDirections[j];
-                            var a = templist[i];
-                            templist[i] = templist[i + 1];
-                            templist[i + 1] = a;
+                            _arrayOfDirections[j][i] = _arrayOfDirections[j][i + 1];
+                            _arrayOfDirections[j][i + 1] = ec;
                             return;
                         }
 
                         ec.Step();
-                        var templist1 = _arrayOfDirections[j];
-                        var a1 = templist1[i];
-                        templist1[i] = templist1[i + 1];
-                        templist1[i + 1] = a1;
+                        _arrayOfDirections[j][i] = _arrayOfDirections[j][i + 1];
+                        _arrayOfDirections[j][i + 1] = ec;
                     }
                 }
             }

@@ -66,15 +66,15 @@ public class PositionIncamera : MonoBehaviour {
 			pos.z = 0f;
 			this.transform.position = pos;
 		} else {
-			Vector3 post = _camera.ViewportToWorldPoint (normPosInLanscape);
+			pos = _camera.ViewportToWorldPoint (normPosInLanscape);
 			if (lockX) {
-				post.x = transform.position.x;
+				pos.x = transform.position.x;
 			}
 			if (lockY) {
-				post.y = transform.position.y;
+				pos.y = transform.position.y;
 			}
-			post.z = 0f;
-			this.transform.position = post;
+			pos.z = 0f;
+			this.transform.position = pos;
 		}
 	}
 }

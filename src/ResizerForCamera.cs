@@ -41,23 +41,23 @@ public class ResizerForCamera : MonoBehaviour {
 			float scale = 1f;
             // The larger ratio is taken so the sprite covers the whole view and crops the other
             // axis. A 10x10 sprite on a 15x10 view gets 1.5 * 1.1 = 1.65.
-            if (((float)camSize.y/(float)sprSize.y) > ((float)camSize.x/(float)sprSize.x))
+            if ((camSize.y/sprSize.y) > (camSize.x/sprSize.x))
             {
-				scale = ((float)camSize.y / (float)sprSize.y) * resizeFactor;
+				scale = (camSize.y / sprSize.y) * resizeFactor;
 			} else
             {
-				scale = ((float)camSize.x / (float)sprSize.x) * resizeFactor;
+				scale = (camSize.x / sprSize.x) * resizeFactor;
 			}
 			transform.localScale = new Vector3 (scale, scale, transform.localScale.z);
 		} else if (resizeType == ResizeType.BothXY) {
-			float xScale = ((float)camSize.x / (float)sprSize.x) * resizeFactor;
-			float yScale = ((float)camSize.y / (float)sprSize.y) * resizeFactor;
+			float xScale = (camSize.x / sprSize.x) * resizeFactor;
+			float yScale = (camSize.y / sprSize.y) * resizeFactor;
 			transform.localScale = new Vector3 (xScale, yScale, transform.localScale.z);
 		} else if(resizeType == ResizeType.OnlyX){
-			float xScale = ((float)camSize.x / (float)sprSize.x) * resizeFactor;
+			float xScale = (camSize.x / sprSize.x) * resizeFactor;
 			transform.localScale = new Vector3 (xScale, transform.localScale.y, transform.localScale.z);
 		} else if(resizeType == ResizeType.OnlyY){
-			float yScale = ((float)camSize.y / (float)sprSize.y) * resizeFactor;
+			float yScale = (camSize.y / sprSize.y) * resizeFactor;
 			transform.localScale = new Vector3 (transform.localScale.x, yScale, transform.localScale.z);
 		}
 	}

@@ -429,8 +429,7 @@ public class UIManager : MonoBehaviour {
                 _reviveImage.fillAmount = GetFillAmount(sectorNum - 1);
             }
 
-            var substract = Time.deltaTime / duration;
-            counter += substract;
+            counter += Time.deltaTime / duration;
 
             yield return null;
         }
