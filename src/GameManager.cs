@@ -246,11 +246,11 @@ public class GameManager : MonoBehaviour {
         
         uiManager.PlaysToShowEarnButton--;
         
-        var a = CanRevive();
-        if (!a && CanShowChest()){
+        var canRevive = CanRevive();
+        if (!canRevive && CanShowChest()){
             uiManager.PlaysToOfferLootBox = RSettings.GetInt("ptolb");
             uiManager.OpenLootBox();
-        } else if (a){
+        } else if (canRevive){
             // The revive offer shows only for a score at least the configured share of the best
             // but below it. With a best of 0 the share is 0, which avoids dividing by zero.
             // Example: 45 of best 50 gives 0.9.
@@ -734,11 +734,11 @@ public class GameManager : MonoBehaviour {
                 _gameTurnDecrement -= _sp.GameTurnAccelerationDecrement;
             }
 
-            var ngti = _currentGameTurnInterval - _gameTurnDecrement * Time.deltaTime;
+            var nextGameTurnInterval = _currentGameTurnInterval - _gameTurnDecrement * Time.deltaTime;
             // The interval never drops to MinimumGameTurnInterval or below; once the next value
             // would reach it, the interval stays at its last value.
-            if (ngti > _sp.MinimumGameTurnInterval ){
-                _currentGameTurnInterval = ngti;
+            if (nextGameTurnInterval > _sp.MinimumGameTurnInterval ){
+                _currentGameTurnInterval = nextGameTurnInterval;
             }
         }
     }

@@ -339,11 +339,11 @@ public class ScrollControllerNew : MonoBehaviour
 
         for (var index = 0; index < _objects.Length; index++)
         {
-            var children = _objects[index];
+            var item = _objects[index];
 
             // Distances are in anchored x, so this assumes the item anchors put x = _selfWidth/2
             // at the visual centre.
-            var objectDistance = _selfWidth / 2 - children.anchoredPosition.x;
+            var objectDistance = _selfWidth / 2 - item.anchoredPosition.x;
 
             var newMin = Mathf.Abs(objectDistance);
             var currentMinimal = Mathf.Abs(distance);

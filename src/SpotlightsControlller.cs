@@ -178,7 +178,7 @@ public class SpotlightsControlller: MonoBehaviour
 
         float x;
 
-        GameObject _light = lightCircles[_index];
+        GameObject lightCircle = lightCircles[_index];
         // Vertical distance to the target's height divided by the cosine of the tilt gives the
         // beam length; its sine times that length gives the horizontal reach.
         float _hip = Vector3.Distance(rotatingLight.transform.position, new Vector2(rotatingLight.transform.position.x, posToLightOn.position.y)) / Mathf.Cos(Mathf.Abs(rotatingLight.transform.localEulerAngles.z * Mathf.Deg2Rad));
@@ -193,7 +193,7 @@ public class SpotlightsControlller: MonoBehaviour
             x = rotatingLight.transform.position.x + _deltaX;
         }
 
-        _light.transform.position = new Vector3(x, _light.transform.position.y);
+        lightCircle.transform.position = new Vector3(x, lightCircle.transform.position.y);
     }
 
     private void EnableAll()

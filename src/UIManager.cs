@@ -744,14 +744,14 @@ public class UIManager : MonoBehaviour {
         AdsManager.Instance.TrackEvent(AnalyticsKeys.SHARE);
         AdsManager.Instance.CancelBanner();
         
-        var iosSharing = new ShareSheet();
+        var shareSheet = new ShareSheet();
         // TextForSharing is a format string whose {0} takes the best score.
-        iosSharing.Text = string.Format(_sp.TextForSharing, _sp.BestScore);
-        iosSharing.URL = _sp.URLForSharingAndroid;
+        shareSheet.Text = string.Format(_sp.TextForSharing, _sp.BestScore);
+        shareSheet.URL = _sp.URLForSharingAndroid;
 
-        iosSharing.AttachImage(_icon);
+        shareSheet.AttachImage(_icon);
         NPBinding.UI.SetPopoverPointAtLastTouchPosition();
-        NPBinding.Sharing.ShowView(iosSharing, FinishedSharing);
+        NPBinding.Sharing.ShowView(shareSheet, FinishedSharing);
     }
 
     private void FinishedSharing(eShareResult _result) {
@@ -978,8 +978,8 @@ public class UIManager : MonoBehaviour {
         SetBuyButtons(character);
 
         var priceTier = character.priceTier;
-        var i = _sp.CoinPrices[priceTier];
-        buyCoinsButtonText.text = i.ToString();
+        var coinPrice = _sp.CoinPrices[priceTier];
+        buyCoinsButtonText.text = coinPrice.ToString();
         buyCoinsButtonController.Enabled = _sp.IsInternetAvailable();
         buyVideoButtonController.Enabled = _sp.IsInternetAvailable() && AdsManager.Instance.IsRewardedAdAvailable();
     }
